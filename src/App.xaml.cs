@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BatchConvertVR2SBS
+{
+    public partial class App : Application
+    {
+    }
+}
