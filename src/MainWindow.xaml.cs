@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -44,6 +45,14 @@ namespace BatchConvertVR2SBS
 
         private void FileListBox_DragEnter(object sender, DragEventArgs e)
         {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                e.Effects = DragDropEffects.Copy;
+            }
+            else
+            {
+                e.Effects = DragDropEffects.None;
+            }
         }
 
         private void FileListBox_DragDrop(object sender, DragEventArgs e)
@@ -64,8 +73,7 @@ namespace BatchConvertVR2SBS
             }
             foreach (var file in files)
             {
-                // The comparison is case-sensitive, so a name ending ".VR.JPG" is not added.
-                if (file.EndsWith(".vr.jpg") && !FileListBox.Items.Contains(file))
+                if (file.EndsWith(".vr.jpg", StringComparison.OrdinalIgnoreCase) && !FileListBox.Items.Contains(file))
                 {
                     FileListBox.Items.Add(file);
                 }
@@ -83,9 +91,7 @@ namespace BatchConvertVR2SBS
             var files = FileListBox.Items;
             foreach (var file in files)
             {
-                // Replace acts on every ".vr.jpg" in the full path, so a folder whose name holds
-                // that text changes the output directory too.
-                var outputName = ((string)file).Replace(".vr.jpg", ".sbs.jpg");
+                var outputName = Regex.Replace((string)file, @"\.vr\.jpg$", ".sbs.jpg", RegexOptions.IgnoreCase);
                 var gPano = new GPanorama(VrJpegMetadataReader.ReadMetadata((string)file).ToList());
                 var transparent = new Bitmap(file.ToString());
                 var right = VrJpegHelper.ExtractRightEye(gPano);
