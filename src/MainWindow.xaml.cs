@@ -107,7 +107,7 @@ namespace BatchConvertVR2SBS
                 }
 
                 // The source bitmap and right eye are disposed once composed; the composed image
-                // stays in use for the save below.
+                // stays in use for the save below and is disposed after it.
                 Bitmap sbs = VrJpegHelper.ComposeEyes(transparent, right);
                 transparent.Dispose();
                 right.Dispose();
@@ -120,6 +120,8 @@ namespace BatchConvertVR2SBS
                 eps.Param[0] = ep;
                 System.Drawing.Imaging.ImageCodecInfo jpegEncoder = GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg);
                 sbs.Save(outputName, jpegEncoder, eps);
+                eps.Dispose();
+                sbs.Dispose();
             }
             Mouse.OverrideCursor = Cursors.Arrow;
             FileListBox.Items.Clear();
