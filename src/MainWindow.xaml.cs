@@ -93,7 +93,7 @@ namespace BatchConvertVR2SBS
             {
                 var outputName = Regex.Replace((string)file, @"\.vr\.jpg$", ".sbs.jpg", RegexOptions.IgnoreCase);
                 var gPano = new GPanorama(VrJpegMetadataReader.ReadMetadata((string)file).ToList());
-                var transparent = new Bitmap(file.ToString());
+                var left = new Bitmap(file.ToString());
                 var right = VrJpegHelper.ExtractRightEye(gPano);
 
                 // A null right eye ends the whole batch, not just this file; files after it are
@@ -101,15 +101,15 @@ namespace BatchConvertVR2SBS
                 // skipped.
                 if (right == null) // not a VR file, return
                 {
-                    transparent.Dispose();
+                    left.Dispose();
                     Mouse.OverrideCursor = Cursors.Arrow;
                     return;
                 }
 
                 // The source bitmap and right eye are disposed once composed; the composed image
                 // stays in use for the save below and is disposed after it.
-                Bitmap sbs = VrJpegHelper.ComposeEyes(transparent, right);
-                transparent.Dispose();
+                Bitmap sbs = VrJpegHelper.ComposeEyes(left, right);
+                left.Dispose();
                 right.Dispose();
 
                 System.Drawing.Imaging.Encoder qualityEncoder = System.Drawing.Imaging.Encoder.Quality;
