@@ -88,12 +88,11 @@ namespace BatchConvertVR2SBS
         private void ConvertButton_Click(object sender, RoutedEventArgs e)
         {
             Mouse.OverrideCursor = Cursors.Wait;
-            var files = FileListBox.Items;
-            foreach (var file in files)
+            foreach (string file in FileListBox.Items)
             {
-                var outputName = Regex.Replace((string)file, @"\.vr\.jpg$", ".sbs.jpg", RegexOptions.IgnoreCase);
-                var gPano = new GPanorama(VrJpegMetadataReader.ReadMetadata((string)file).ToList());
-                var left = new Bitmap(file.ToString());
+                var outputName = Regex.Replace(file, @"\.vr\.jpg$", ".sbs.jpg", RegexOptions.IgnoreCase);
+                var gPano = new GPanorama(VrJpegMetadataReader.ReadMetadata(file).ToList());
+                var left = new Bitmap(file);
                 var right = VrJpegHelper.ExtractRightEye(gPano);
 
                 // A null right eye ends the whole batch, not just this file; files after it are
