@@ -115,8 +115,7 @@ namespace BatchConvertVR2SBS
                 EncoderParameters eps = new EncoderParameters(1);
                 // Quality 100 gives the least JPEG compression, keeping detail in the stereo
                 // output.
-                EncoderParameter ep = new EncoderParameter(qualityEncoder, 100L);
-                eps.Param[0] = ep;
+                eps.Param[0] = new EncoderParameter(qualityEncoder, 100L);
                 System.Drawing.Imaging.ImageCodecInfo jpegEncoder = GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg);
                 sbs.Save(outputName, jpegEncoder, eps);
                 eps.Dispose();
